@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using PrivotixXmlData;
+using GabaiXmlData;
 
 namespace Alerts
 {
@@ -425,6 +425,8 @@ namespace Alerts
         private AlertsPlugin m_piAlerts;
 
         private const int N_LBOX_VERT_MARGIN = 2;
+
+        private static readonly Color CLR_SOLVIMEX_RED = Color.FromArgb(204, 0, 0);
 
         private static TraceSource tsTracer = new TraceSource("Alerts.HomePage");
     }
