@@ -55,7 +55,7 @@ namespace Alerts.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;span style=&quot;color: red;&quot;&gt;[CRITICAL ALERT]&lt;/span&gt;.
+        ///   Looks up a localized string similar to [CRITICAL ALERT].
         /// </summary>
         internal static string CriticalAlertMsg {
             get {
