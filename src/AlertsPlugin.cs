@@ -289,6 +289,10 @@ namespace Alerts
         private void LoadPersistData()
         {
             LoadAlertPersistData();
+
+            int nValue;
+            ReturnCode rc = ReadProperty(S_SETTINGS, S_NOTIFICATION_LEVEL, out nValue);
+            m_nNotificationLevel = (rc == ReturnCode.RC_SUCCESS) ? (NotificationLevelType)nValue : N_DEF_NOTIFICATION_LEVEL;
         }
 
         /// <summary>
@@ -706,6 +710,8 @@ namespace Alerts
                     nValue = apd.Viewed ? 1 : 0;
                     WriteProperty(sSubKey, "Viewed", nValue);
                 }
+
+                WriteProperty(S_SETTINGS, S_NOTIFICATION_LEVEL, (int)m_nNotificationLevel);
 
                 // A non-zero total means either this save or the base save failed.
                 uRetCode += (uint) (base.Save());

@@ -22,6 +22,8 @@ namespace Alerts
         private System.Windows.Forms.Label m_lblAlerts;
         private System.Windows.Forms.CheckedListBox m_clbAlerts;
         private System.Windows.Forms.LinkLabel m_lblHome;
+        private System.Windows.Forms.RadioButton m_rbAllAlerts;
+        private System.Windows.Forms.RadioButton m_rbCriticalAlerts;
 
         /// <summary>
         /// This constructor leaves m_piAlerts null, so Init and the event handlers need the plugin
@@ -99,6 +101,8 @@ namespace Alerts
 
         private void NotificationLevelCheckedChanged(object sender, EventArgs e)
         {
+            m_piAlerts.NotificationLevel = m_rbCriticalAlerts.Checked ?
+                AlertsPlugin.NotificationLevelType.NL_CRITICAL_ALERTS : AlertsPlugin.NotificationLevelType.NL_ALL_ALERTS;
             m_piAlerts.OnNotificationLevelChanged(this);
         }
 
@@ -108,6 +112,8 @@ namespace Alerts
 
         private void SetNotificationLevelButtons()
         {
+            m_rbCriticalAlerts.Checked = (m_piAlerts.NotificationLevel == AlertsPlugin.NotificationLevelType.NL_CRITICAL_ALERTS);
+            m_rbAllAlerts.Checked = !m_rbCriticalAlerts.Checked;
         }
 
         #endregion
@@ -228,6 +234,8 @@ namespace Alerts
             this.m_lblHome = new System.Windows.Forms.LinkLabel();
             this.m_lblAlerts = new System.Windows.Forms.Label();
             this.m_clbAlerts = new System.Windows.Forms.CheckedListBox();
+            this.m_rbAllAlerts = new System.Windows.Forms.RadioButton();
+            this.m_rbCriticalAlerts = new System.Windows.Forms.RadioButton();
             this.m_tlpMain.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -237,6 +245,8 @@ namespace Alerts
             this.m_tlpMain.Controls.Add(this.m_lblHome, 1, 0);
             this.m_tlpMain.Controls.Add(this.m_lblAlerts, 0, 0);
             this.m_tlpMain.Controls.Add(this.m_clbAlerts, 0, 1);
+            this.m_tlpMain.Controls.Add(this.m_rbAllAlerts, 0, 2);
+            this.m_tlpMain.Controls.Add(this.m_rbCriticalAlerts, 0, 3);
             this.m_tlpMain.Name = "m_tlpMain";
             // 
             // m_lblHome
@@ -261,6 +271,18 @@ namespace Alerts
             this.m_clbAlerts.FormattingEnabled = true;
             this.m_clbAlerts.Name = "m_clbAlerts";
             this.m_clbAlerts.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.Alerts_ItemCheck);
+            // 
+            // m_rbAllAlerts
+            // 
+            resources.ApplyResources(this.m_rbAllAlerts, "m_rbAllAlerts");
+            this.m_rbAllAlerts.Name = "m_rbAllAlerts";
+            this.m_rbAllAlerts.CheckedChanged += new System.EventHandler(this.NotificationLevelCheckedChanged);
+            // 
+            // m_rbCriticalAlerts
+            // 
+            resources.ApplyResources(this.m_rbCriticalAlerts, "m_rbCriticalAlerts");
+            this.m_rbCriticalAlerts.Name = "m_rbCriticalAlerts";
+            this.m_rbCriticalAlerts.CheckedChanged += new System.EventHandler(this.NotificationLevelCheckedChanged);
             // 
             // SettingsPage
             // 

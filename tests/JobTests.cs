@@ -35,5 +35,22 @@ namespace Alerts.Tests
             Assert.Equal(new[] { "a1", "a2", "a4" }, xd.Descendants("item").Select(x => (string)x.Attribute("data_id")));
             Assert.Equal(new[] { "You have new alerts!" }, m_host.m_lstMessages);
         }
+
+        [Fact]
+        public void CriticalLevelChosenOnSettingsIsKeptAndCountsOnlyCriticalAlerts()
+        {
+            AlertsPlugin pi = m_host.Init();
+            int nChanges = 0;
+            pi.NotificationLevelChanged += oSender => nChanges++;
+            TestHost.Find<RadioButton>(pi, 1, "m_rbCriticalAlerts").PerformClick();
+            Assert.NotEqual(0, nChanges);
+            Assert.Equal("Critical", pi.NotificationLevelAsString);
+            Assert.Equal(0u, pi.Save());
+            pi.Stop();
+
+            pi = m_host.Start(m_host.Feed("c", ""));
+            Assert.True(TestHost.Find<RadioButton>(pi, 1, "m_rbCriticalAlerts").Checked);
+            Assert.Equal(new[] { "You have one new alert!" }, m_host.m_lstMessages);
+        }
     }
 }

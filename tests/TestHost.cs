@@ -65,19 +65,28 @@ namespace Alerts.Tests
         }
 
         /// <summary>
-        /// Inits a new plug-in, shows its pages, hands it the feed and starts it, then waits for
-        /// PluginReady.
+        /// Inits a new plug-in and shows its pages in place of any earlier ones.
         /// </summary>
-        public AlertsPlugin Start(string sFeed)
+        public AlertsPlugin Init()
         {
             AlertsPlugin pi = new AlertsPlugin();
             Assert.Equal(0u, pi.Init(this));
+            m_frm.Controls.Clear();
             foreach (PluginPage pip in pi.Pages)
             {
                 pip.Dock = DockStyle.Fill;
                 m_frm.Controls.Add(pip);
             }
             m_frm.Show();
+            return pi;
+        }
+
+        /// <summary>
+        /// Inits a new plug-in, hands it the feed and starts it, then waits for PluginReady.
+        /// </summary>
+        public AlertsPlugin Start(string sFeed)
+        {
+            AlertsPlugin pi = Init();
             Assert.Equal(0u, pi.ProcessServerData(sFeed));
             int nReady = m_nReadyCount;
             Assert.Equal(0u, pi.Start());
