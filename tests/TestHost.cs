@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Alerts;
@@ -47,7 +49,8 @@ namespace Alerts.Tests
         }
 
         /// <summary>
-        /// A feed of alerts a1..: "c" critical, "m" marketing, "x" with an unmet dependency.
+        /// A feed of alerts a1..: "c" critical, "m" marketing, "x" with an unmet dependency, "u"
+        /// with an unknown one.
         /// </summary>
         public string Feed(params string[] asKinds)
         {
@@ -59,7 +62,7 @@ namespace Alerts.Tests
                 sFeed += string.Format("<user_alert data_id=\"a{0}\" name=\"Alert {0}\" critical=\"{1}\" marketing=\"{2}\" " +
                     "posted=\"2026-11-20\" updated=\"2026-12-01\" depends_show=\"{3}\"><![CDATA[<p>Alert {0}</p>]]></user_alert>",
                     i + 1, asKinds[i].Contains("c") ? "true" : "false", asKinds[i].Contains("m") ? "true" : "false",
-                    asKinds[i].Contains("x") ? "md.gone" : "md.here");
+                    asKinds[i].Contains("x") ? "md.gone" : asKinds[i].Contains("u") ? "md.unknown" : "md.here");
             }
             return sFeed + "</gabai_data>";
         }
@@ -110,6 +113,39 @@ namespace Alerts.Tests
             return (T)pi.Pages[nPage].Controls.Find(sName, true)[0];
         }
 
+        public static ListBox Home(AlertsPlugin pi)
+        {
+            return Find<ListBox>(pi, 0, "m_lbAlerts");
+        }
+
+        public static CheckedListBox Settings(AlertsPlugin pi)
+        {
+            return Find<CheckedListBox>(pi, 1, "m_clbAlerts");
+        }
+
+        public static string[] Names(ListBox lb)
+        {
+            return lb.Items.Cast<object>().Select(o => o.ToString()).ToArray();
+        }
+
+        public static GabaiXmlData.Alert Alert(AlertsPlugin pi, string sDataId)
+        {
+            return pi.AlertsList.First(alt => alt.DataId == sDataId);
+        }
+
+        /// <summary>
+        /// Empty data is refused before anything is swapped, so this probes for a running pass.
+        /// </summary>
+        public static void WaitIdle(AlertsPlugin pi)
+        {
+            PumpUntil(() => pi.ProcessServerData("") != (uint)ReturnCode.RC_SYNCHRONIZATION_FAILURE);
+        }
+
+        public static object CallPrivate(object oTarget, Type type, string sMethod, params object[] aoArgs)
+        {
+            return type.GetMethod(sMethod, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Invoke(oTarget, aoArgs);
+        }
+
         public static string UpdatesFile
         {
             get { return Path.Combine(Util.GetUpdatesXmlDir(), "AlertItems.xml"); }
@@ -128,6 +164,28 @@ namespace Alerts.Tests
         {
             m_frm.Dispose();
             Directory.Delete(m_sPresentDir, true);
+            if (Directory.Exists(m_sPresentDir + "-gone"))
+            {
+                Directory.Delete(m_sPresentDir + "-gone");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Each test starts from no saved state, with its own host.
+    /// </summary>
+    public abstract class HostTest : IDisposable
+    {
+        protected TestHost m_host = new TestHost();
+
+        protected HostTest()
+        {
+            TestHost.ClearSavedState();
+        }
+
+        public void Dispose()
+        {
+            m_host.Dispose();
         }
     }
 }
