@@ -49,7 +49,6 @@ namespace PluginLib
     /// </summary>
     public class PluginPage : UserControl
     {
-        protected Plugin m_piParent;
         protected IPluginContainer m_picContainerApp;
         protected string m_sCaption = "";
         protected string m_sPageName = "";
@@ -70,7 +69,6 @@ namespace PluginLib
 
         public PluginPage(Plugin piParent)
         {
-            m_piParent = piParent;
         }
 
         public virtual uint Init(IPluginContainer picContainerApp)
