@@ -28,7 +28,7 @@ namespace AlertsHost
             Size = new Size(800, 600);
             ToolStrip ts = new ToolStrip();
             ts.Items.Add("Refresh", null, (s, e) => { Report("RefreshUI", m_piAlerts.RefreshUI()); });
-            ts.Items.Add("Check critical", null, (s, e) => { m_piAlerts.CheckForCriticalItems(); ShowCaption(); });
+            ts.Items.Add("Check critical", null, (s, e) => { m_piAlerts.CheckForCriticalItems(); });
             m_lblStatus.Dock = DockStyle.Bottom;
             m_lblStatus.BorderStyle = BorderStyle.Fixed3D;
             m_lblStatus.UseMnemonic = false;
@@ -51,7 +51,8 @@ namespace AlertsHost
             }
             Report("ProcessServerData", m_piAlerts.ProcessServerData(File.ReadAllText(sFeedPath)));
             Report("Start", m_piAlerts.Start());
-            // RefreshUI's pass ends later, so the count is read again whenever the window is idle.
+            // The count is read again whenever the window is idle, so it follows every call and
+            // RefreshUI's pass, which ends later.
             Application.Idle += (s, e) => ShowCaption();
         }
 
@@ -61,7 +62,6 @@ namespace AlertsHost
             {
                 m_lblStatus.Text = string.Format("{0} returned {1} ({2})", sCall, uRetCode, (ReturnCode)uRetCode);
             }
-            ShowCaption();
         }
 
         private void ShowCaption()
@@ -82,7 +82,6 @@ namespace AlertsHost
         public void PluginReady(Plugin piSender)
         {
             m_bReady = true;
-            ShowCaption();
         }
 
         public void SwitchPlugin(Plugin piTarget, string sPageName)
