@@ -337,8 +337,8 @@ namespace Alerts
 
         /// <summary>
         /// Empty input throws a PluginException, which the caller turns into a return code.
-        /// Anything thrown inside the try, including the invalid-data PluginException, is only
-        /// logged here, so the caller sees success.
+        /// Anything thrown inside the try, including the invalid-data PluginException, is logged
+        /// here and thrown on, so the caller gets its code and the earlier data stays in place.
         /// </summary>
         private void ProcessXmlData(string sServerData)
         {
@@ -363,26 +363,29 @@ namespace Alerts
 
                     m_dtGabaiXmlPubDate = g.PublishDate;
 
-                    // The dictionaries are replaced, not cleared. A duplicate DataId throws inside
-                    // Add, which leaves this dictionary partly filled and the machine-depends
-                    // dictionary from the earlier load.
-                    m_dictAlerts = new Dictionary<string, GabaiXmlData.Alert>(g.AlertsList.Count);
+                    // The dictionaries are replaced, not cleared, and only once both are filled. A
+                    // duplicate DataId throws inside Add, which leaves the earlier load in place.
+                    Dictionary<string, GabaiXmlData.Alert> dictAlerts = new Dictionary<string, GabaiXmlData.Alert>(g.AlertsList.Count);
                     foreach (GabaiXmlData.Alert alt in g.AlertsList)
                     {
-                        m_dictAlerts.Add(alt.DataId, alt);
+                        dictAlerts.Add(alt.DataId, alt);
                     }
 
-                    m_dictMachDepends = new Dictionary<string,GabaiXmlData.MachDepends>(g.MachDependsList.Count);
+                    Dictionary<string, GabaiXmlData.MachDepends> dictMachDepends = new Dictionary<string,GabaiXmlData.MachDepends>(g.MachDependsList.Count);
                     foreach ( GabaiXmlData.MachDepends md in g.MachDependsList )
                     {
-                        m_dictMachDepends.Add(md.DataId, md);
+                        dictMachDepends.Add(md.DataId, md);
                     }
+
+                    m_dictAlerts = dictAlerts;
+                    m_dictMachDepends = dictMachDepends;
                 }
             }
             catch (Exception ex)
             {
                 string sError = string.Format("Error processing Alert XML data [{0}]", ex.Message);
                 EventLoggerCallback(SeverityLevel.SL_ERROR, sError);
+                throw;
             }
             finally
             {

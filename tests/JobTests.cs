@@ -23,11 +23,14 @@ namespace Alerts.Tests
         }
 
         [Fact]
-        public void ProcessServerDataRefusesEmptyTextAndDataWhileAPassRuns()
+        public void ProcessServerDataRefusesEmptyTextBadDataAndDataWhileAPassRuns()
         {
             AlertsPlugin pi = m_host.Init();
             Assert.Equal((uint)ReturnCode.RC_INVALID_ARGUMENT, pi.ProcessServerData(""));
             Assert.Equal(0u, pi.ProcessServerData(m_host.Feed("")));
+            // Malformed data or a repeated data id fails and keeps the earlier load whole.
+            Assert.Equal((uint)ReturnCode.RC_FAILURE, pi.ProcessServerData(m_host.Feed("", "").Replace("</gabai_data>", "")));
+            Assert.Equal((uint)ReturnCode.RC_FAILURE, pi.ProcessServerData(m_host.Feed("", "", "").Replace("\"a3\"", "\"a2\"")));
             Assert.Equal(0u, pi.Start());
             Assert.Equal((uint)ReturnCode.RC_SYNCHRONIZATION_FAILURE, pi.ProcessServerData(m_host.Feed("", "")));
             PumpUntil(() => m_host.m_nReadyCount > 0);
