@@ -780,9 +780,10 @@ namespace Alerts
                 }
 
                 // Only the server data is dropped. The persist dictionary stays, so a Save after
-                // Stop still writes every known flag.
-                m_dictAlerts.Clear();
-                m_dictMachDepends.Clear();
+                // Stop still writes every known flag. The dictionaries are replaced, not cleared,
+                // so a pass still running keeps enumerating the ones it started with.
+                m_dictAlerts = new Dictionary<string, GabaiXmlData.Alert>();
+                m_dictMachDepends = new Dictionary<string, GabaiXmlData.MachDepends>();
             }
             catch (PluginException plex)
             {
