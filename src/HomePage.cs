@@ -216,6 +216,9 @@ namespace Alerts
                 bmp.Size.Height);
 
             args.Graphics.DrawImage(bmp, rDestRect, 0, 0, bmp.Width, bmp.Height, GraphicsUnit.Pixel, attr);
+            // Each read of the resource gives a new bitmap, so both are this draw's own.
+            attr.Dispose();
+            bmp.Dispose();
 
             // Text starts 25 px in, clear of the icon drawn at 3 px with its 16 px width.
             RectangleF rTextRect = new RectangleF(
@@ -233,11 +236,13 @@ namespace Alerts
                 clrFgrnd = CLR_SOLVIMEX_RED;
             }
 
+            SolidBrush brFgrnd = new SolidBrush(clrFgrnd);
             args.Graphics.DrawString(
                 alt.ToString(),
                 this.Font,
-                new SolidBrush(clrFgrnd),
+                brFgrnd,
                 rTextRect);
+            brFgrnd.Dispose();
         }
 
         private void Alerts_DrawItem(object sender, DrawItemEventArgs args)
@@ -260,7 +265,9 @@ namespace Alerts
                 // This must be the "No alerts" item.
                 object oItem = lbSender.Items[args.Index];
 
-                gfx.DrawString(oItem.ToString(), this.Font, new SolidBrush(args.ForeColor), args.Bounds);
+                SolidBrush brFgrnd = new SolidBrush(args.ForeColor);
+                gfx.DrawString(oItem.ToString(), this.Font, brFgrnd, args.Bounds);
+                brFgrnd.Dispose();
             }
             else
             {
