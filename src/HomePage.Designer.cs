@@ -10,6 +10,12 @@ namespace Alerts
             {
                 this.components.Dispose();
             }
+            // A disposed page no longer takes the plugin's events.
+            if (disposing && (this.m_piAlerts != null))
+            {
+                this.m_piAlerts.AlertsChanged -= new AlertsChangedEventHandler(this.AlertsChangedHandler);
+                this.m_piAlerts.NotificationLevelChanged -= new NotificationLevelChangedEventHandler(this.NotificationLevelChangedHandler);
+            }
             base.Dispose(disposing);
         }
 

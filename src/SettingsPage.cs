@@ -216,6 +216,11 @@ namespace Alerts
             {
                 components.Dispose();
             }
+            // A disposed page no longer takes the plugin's events.
+            if (disposing && (m_piAlerts != null))
+            {
+                m_piAlerts.AlertsChanged -= AlertsChangedHandler;
+            }
             base.Dispose(disposing);
         }
 
