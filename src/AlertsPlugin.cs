@@ -154,7 +154,7 @@ namespace Alerts
 
             if (m_altUnviewedCritical != null)
             {
-                m_picContainerApp.ShowUserMessage((Plugin)this, Properties.Resources.PluginCaption, Properties.Resources.ThereAreUnviewedAlerts,
+                m_picContainerApp.ShowUserMessage(this, Properties.Resources.PluginCaption, Properties.Resources.ThereAreUnviewedAlerts,
                     UserMessageFlags.UMF_DISP_PLGN_ON_OK, SeverityLevel.SL_WARNING);
             }
         }
@@ -246,8 +246,7 @@ namespace Alerts
 
         public override uint GetActiveItemCount()
         {
-            uint uCount = ((HomePage)(m_apipPages[0])).GetActiveAlertCount();
-            return uCount;
+            return Home.GetActiveAlertCount();
         }
 
         /// <summary>
@@ -522,7 +521,7 @@ namespace Alerts
             {
                 if (PublishExtConsumerData())
                 {
-                    Util.BroadcastMessage(m_nAlertDataPublishedWinMsg, (uint)0, (uint)0);
+                    Util.BroadcastMessage(m_nAlertDataPublishedWinMsg, 0, 0);
                 }
 
                 // Persist state has been updated and could be published; time to pull
@@ -717,7 +716,7 @@ namespace Alerts
                 WriteProperty(S_SETTINGS, S_NOTIFICATION_LEVEL, (int)m_nNotificationLevel);
 
                 // A non-zero total means either this save or the base save failed.
-                uRetCode += (uint) (base.Save());
+                uRetCode += base.Save();
             }
             catch (PluginException plex)
             {
