@@ -684,8 +684,7 @@ namespace Alerts
 
         /// <summary>
         /// StorePersistData runs first so current alert flags overwrite the ones loaded at startup.
-        /// Saved entries for alerts no longer in the data are kept and written again. The literal
-        /// key and value names must stay equal to the S_ constants used when loading.
+        /// Saved entries for alerts no longer in the data are kept and written again.
         /// </summary>
         public override uint Save()
         {
@@ -701,16 +700,16 @@ namespace Alerts
                     string sSubKey;
                     int nValue;
 
-                    sSubKey = "Data Items\\" + apd.DataId;
+                    sSubKey = S_DATA_ITEMS + "\\" + apd.DataId;
 
                     nValue = apd.Deleted ? 1 : 0;
-                    WriteProperty(sSubKey, "Deleted", nValue);
+                    WriteProperty(sSubKey, S_DELETED, nValue);
 
                     nValue = apd.Presented ? 1 : 0;
-                    WriteProperty(sSubKey, "Presented", nValue);
+                    WriteProperty(sSubKey, S_PRESENTED, nValue);
 
                     nValue = apd.Viewed ? 1 : 0;
-                    WriteProperty(sSubKey, "Viewed", nValue);
+                    WriteProperty(sSubKey, S_VIEWED, nValue);
                 }
 
                 WriteProperty(S_SETTINGS, S_NOTIFICATION_LEVEL, (int)m_nNotificationLevel);
