@@ -29,7 +29,7 @@ namespace Alerts
             // 13.2 px gives 14 + 2 * 2 = 18. It runs after InitializeComponent so the font from
             // resources is used.
             this.m_lbAlerts.ItemHeight =
-                (int)Math.Ceiling(Convert.ToDouble(this.m_lbAlerts.Font.GetHeight())) +
+                (int)Math.Ceiling(this.m_lbAlerts.Font.GetHeight()) +
                 HomePage.N_LBOX_VERT_MARGIN * 2;
         }
 
