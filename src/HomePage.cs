@@ -198,8 +198,6 @@ namespace Alerts
             Bitmap bmp = (alt.Critical) ?
                 Alerts.Properties.Resources.Newspaper_16x16 : Alerts.Properties.Resources.Newspaper_16x16bw;
 
-            // Note:  Gets the color of the bitmap's top-left pixel, and uses that color to specify the bitmap's
-            //  transparent color.
             ImageAttributes attr = new ImageAttributes();
             // The top-left pixel is treated as the background, and every pixel of that color is
             // drawn transparent.
